@@ -538,6 +538,97 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
             return oResultadoEjecucion;
         }
 
+        public async Task<ResultadoEjecucion> InventarioContablePasivoVisaExcel(DateTime pFecha)
+        {
+            ResultadoEjecucion oResultadoEjecucion = new ResultadoEjecucion();
+            _logger.LogTrace("InventarioContablePasivoVisaExcel(DateTime pFecha={0})) ", pFecha);
+            try
+            {
+                List<InventarioContablePasivoVisa> lstDetalles = await _dao.GetInventarioContablePasivoVisa(pFecha);
+                DateTime oDiaHabil = await _dao.GetDiaHabil(-2);
+
+                string sNombreArchivo = $"{pFecha.Year:0000}{pFecha.Month:00}{pFecha.Day:00}_InventarioPasivoContableVisa.xlsx";
+                string sRutaExcel = await GetNombreYRutaExcel(sNombreArchivo, 3);
+
+                using (SLDocument sl = new SLDocument())
+                {
+                    //Títulos Principales
+                    sl.SetCellValue(1, 1, $"INVENTARIO A FECHA {oDiaHabil.Day:00}-{oDiaHabil.Month:00}-{oDiaHabil.Year:0000}");
+                    sl.SetCellValue(2, 1, $"RESULTADO Código Conciliación 502");
+                    sl.SetCellValue(3, 1, $"Cód. Conciliación");
+                    sl.SetCellValue(3, 2, $"Código Evento");
+                    sl.SetCellValue(3, 3, $"Importe");
+                    sl.SetCellStyle("A1", "C3", GetEstiloCabecera(sl));
+
+                    sl.MergeWorksheetCells("A1", "C1");
+                    sl.MergeWorksheetCells("A2", "C2");
+
+                    int nFila = 4;
+
+                    //Importes por código de conciliación y evento, subtotales y total general.
+                    foreach (InventarioContablePasivoVisa detalle in lstDetalles)
+                    {
+                        if (detalle.Orden == 1 || detalle.Orden == 3)
+                        {
+                            sl.SetCellValue(nFila, 1, detalle.CodConciliacion);
+                            sl.SetCellValue(nFila, 2, detalle.CodEvevi);
+                            sl.SetCellValue(nFila, 3, detalle.Importe);
+                            sl.SetCellStyle(nFila, 1, CeldasNumericas(sl, true, false, false, true));
+                            sl.SetCellStyle(nFila, 2, CeldasNumericas(sl, true, false, false, true));
+                            sl.SetCellStyle(nFila, 3, CeldasNumericas(sl, true, true, false));
+                        }
+
+                        if (detalle.Orden == 2 || detalle.Orden == 4 || detalle.Orden == 5)
+                        {
+                            sl.SetCellValue(nFila, 3, detalle.Importe);
+                            sl.SetCellStyle(nFila, 3, CeldasNumericas(sl, true, true, true));
+                            sl.SetCellStyle(nFila, 1, nFila, 2, GetEstiloTotales(sl));
+                            sl.MergeWorksheetCells(nFila, 1, nFila, 2);
+                        }
+
+                        if (detalle.Orden == 2)
+                        {
+                            nFila++;
+                            sl.SetCellValue(nFila, 1, $"RESULTADOS Códigos Conciliación Diferentes a 502");
+                            nFila++;
+                            sl.SetCellValue(nFila, 1, $"Cód. Conciliación");
+                            sl.SetCellValue(nFila, 2, $"Código Evento");
+                            sl.SetCellValue(nFila, 3, $"Importe");
+                            sl.SetCellStyle(nFila - 1, 1, nFila, 3, GetEstiloCabecera(sl));
+                            sl.MergeWorksheetCells(nFila - 1, 1, nFila - 1, 3);
+                        }
+
+                        if (detalle.Orden == 5)
+                        {
+                            SLStyle style1 = sl.CreateStyle();
+                            style1.SetHorizontalAlignment(HorizontalAlignmentValues.Right);
+                            sl.SetCellValue(nFila, 1, $"Total General");
+                            sl.SetCellStyle(nFila, 1, style1);
+                        }
+                        nFila++;
+                    }
+
+                    sl.RenameWorksheet(SLDocument.DefaultFirstSheetName, $"Inventario");
+                    sl.SetColumnWidth(1, 30);
+                    sl.SetColumnWidth(2, 19);
+                    sl.SetColumnWidth(3, 19);
+                    sl.SaveAs(sRutaExcel);
+                }
+
+                oResultadoEjecucion.CodigoRetorno = 0;
+                oResultadoEjecucion.CodigoStatus = 1;
+                oResultadoEjecucion.Mensaje = "";
+            }
+            catch (Exception e)
+            {
+                oResultadoEjecucion.CodigoRetorno = 1;
+                oResultadoEjecucion.CodigoStatus = 0;
+                oResultadoEjecucion.Mensaje = e.Message;
+                _logger.LogError(e, "Error: {0}", e.Message);
+            }
+            return oResultadoEjecucion;
+        }
+
         public async Task<ResultadoEjecucion> TarjetasRecargablesExcel(DateTime pFecha, int pAdministradora)
         {
             ResultadoEjecucion oResultadoEjecucion = new ResultadoEjecucion();

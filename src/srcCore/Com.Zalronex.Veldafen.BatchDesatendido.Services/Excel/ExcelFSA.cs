@@ -7,6 +7,7 @@ using SpreadsheetLight.Drawing;
 using DocumentFormat.OpenXml.Spreadsheet;
 using DocumentFormat.OpenXml;
 using System.Drawing;
+using Color = System.Drawing.Color;
 
 
 namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
