@@ -1,7 +1,9 @@
 using System.Globalization;
 using Com.Zalronex.Veldafen.BatchDesatendido.Repositories;
+using Com.Zalronex.Veldafen.BatchDesatendido.Services.API;
 using Com.Zalronex.Veldafen.BatchDesatendido.Services.DependencyFactory;
 using Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel;
+using Com.Zalronex.Veldafen.BatchDesatendido.Services.HttpInvoke;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
@@ -46,6 +48,9 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido
             builder.Services.AddSingleton<IExcel, ExcelTALTATIX>();
             builder.Services.AddSingleton<IExcel, ExcelFSA>();
             builder.Services.AddSingleton<IBankServiceFactory, BankServiceFactory>();
+            builder.Services.Configure<ApiSettings>(builder.Configuration.GetSection("ApiSettings"));
+            builder.Services.AddHttpClient<IHttpInvoke, HttpInvoke>();
+            builder.Services.AddSingleton<IConsumoAPI, ConsumoAPI>();
             builder.Services.AddSingleton<IBusiness, Business>();
             return builder.Build();
         }

@@ -1,4 +1,5 @@
 using Com.Zalronex.Veldafen.BatchDesatendido.Repositories.Model;
+using Com.Zalronex.Veldafen.BatchDesatendido.Services.API;
 using Com.Zalronex.Veldafen.BatchDesatendido.Services.DependencyFactory;
 using Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel;
 using Microsoft.Extensions.Configuration;
@@ -13,11 +14,13 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido
     {
         private readonly ILogger<Business> _logger;
         private readonly IExcel _excel;
+        private readonly IConsumoAPI _consumoAPI;
 
-        public Business(ILogger<Business> logger, IConfiguration configuration, IBankServiceFactory bankServiceFactory)
+        public Business(ILogger<Business> logger, IConfiguration configuration, IBankServiceFactory bankServiceFactory, IConsumoAPI consumoAPI)
         {
             _logger = logger;
             _excel = bankServiceFactory.GetInstance(configuration["Banco"] ?? "");
+            _consumoAPI = consumoAPI;
         }
 
         public async Task<string> Execute(string usuario, DateTime fecha, string codigopaso, string avance)
@@ -48,6 +51,18 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido
                             break;
                         }
                     }
+                    break;
+                case "GetCuentasOrden":
+                    oResultadoEjecucion = await _consumoAPI.GetCuentasOrden(fecha, usuario);
+                    break;
+                case "GetCobrosCOREAPI":
+                    oResultadoEjecucion = await _consumoAPI.GetCobrosCOREAPI(fecha, usuario);
+                    break;
+                case "GetCotizacionBCRA":
+                    oResultadoEjecucion = await _consumoAPI.GetCotizacionBCRA(fecha, usuario);
+                    break;
+                case "GetCotizacionTALTATIX":
+                    oResultadoEjecucion = await _consumoAPI.GetCotizacionTALTATIX(fecha, usuario);
                     break;
                 default:
                     throw new InvalidOperationException($"Codigo de paso desconocido: {codigopaso}");
