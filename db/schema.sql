@@ -125,3 +125,9 @@ CREATE TABLE cobranza_core (
     fecha date NOT NULL,
     usuario varchar(50) NOT NULL
 );
+
+CREATE TABLE archivo_recibido (
+    fecha date NOT NULL,
+    nombre varchar(200) NOT NULL,
+    procesado boolean NOT NULL
+);

@@ -4,6 +4,7 @@ using Com.Zalronex.Veldafen.BatchDesatendido.Services.API;
 using Com.Zalronex.Veldafen.BatchDesatendido.Services.DependencyFactory;
 using Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel;
 using Com.Zalronex.Veldafen.BatchDesatendido.Services.HttpInvoke;
+using Com.Zalronex.Veldafen.BatchDesatendido.Services.Procedimientos;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
@@ -51,6 +52,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido
             builder.Services.Configure<ApiSettings>(builder.Configuration.GetSection("ApiSettings"));
             builder.Services.AddHttpClient<IHttpInvoke, HttpInvoke>();
             builder.Services.AddSingleton<IConsumoAPI, ConsumoAPI>();
+            builder.Services.AddSingleton<IProcedimientos, Procedimientos>();
             builder.Services.AddSingleton<IBusiness, Business>();
             return builder.Build();
         }

@@ -2,6 +2,7 @@ using Com.Zalronex.Veldafen.BatchDesatendido.Repositories.Model;
 using Com.Zalronex.Veldafen.BatchDesatendido.Services.API;
 using Com.Zalronex.Veldafen.BatchDesatendido.Services.DependencyFactory;
 using Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel;
+using Com.Zalronex.Veldafen.BatchDesatendido.Services.Procedimientos;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
@@ -15,12 +16,15 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido
         private readonly ILogger<Business> _logger;
         private readonly IExcel _excel;
         private readonly IConsumoAPI _consumoAPI;
+        private readonly IProcedimientos _procedimientos;
 
-        public Business(ILogger<Business> logger, IConfiguration configuration, IBankServiceFactory bankServiceFactory, IConsumoAPI consumoAPI)
+        public Business(ILogger<Business> logger, IConfiguration configuration, IBankServiceFactory bankServiceFactory, IConsumoAPI consumoAPI,
+            IProcedimientos procedimientos)
         {
             _logger = logger;
             _excel = bankServiceFactory.GetInstance(configuration["Banco"] ?? "");
             _consumoAPI = consumoAPI;
+            _procedimientos = procedimientos;
         }
 
         public async Task<string> Execute(string usuario, DateTime fecha, string codigopaso, string avance)
@@ -63,6 +67,15 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido
                     break;
                 case "GetCotizacionTALTATIX":
                     oResultadoEjecucion = await _consumoAPI.GetCotizacionTALTATIX(fecha, usuario);
+                    break;
+                case "ArchivosNoProcesados":
+                    oResultadoEjecucion = await _procedimientos.ArchivosNoProcesados(fecha);
+                    break;
+                case "CobranzasCORE":
+                    oResultadoEjecucion = await _procedimientos.CobranzasCORE(fecha, usuario);
+                    break;
+                case "VaciaCarpetas":
+                    oResultadoEjecucion = await _procedimientos.VaciaCarpetas();
                     break;
                 default:
                     throw new InvalidOperationException($"Codigo de paso desconocido: {codigopaso}");

@@ -197,6 +197,18 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Repositories
                 Fecha(pFecha), new NpgsqlParameter("usuario", pUsuario));
         }
 
+        public async Task<List<string>> GetArchivosNoProcesados(DateTime pFecha)
+        {
+            DataTable oDataTable = await Consultar("SELECT nombre FROM archivo_recibido WHERE fecha = @fecha AND NOT procesado ORDER BY nombre", Fecha(pFecha));
+            return oDataTable.Rows.Cast<DataRow>().Select(oFila => (string)oFila["nombre"]).ToList();
+        }
+
+        public async Task<List<string>> GetRutasSalida()
+        {
+            DataTable oDataTable = await Consultar("SELECT ruta FROM ruta_salida ORDER BY administradora");
+            return oDataTable.Rows.Cast<DataRow>().Select(oFila => (string)oFila["ruta"]).ToList();
+        }
+
         private static NpgsqlParameter Fecha(DateTime pFecha)
         {
             return new NpgsqlParameter("fecha", DateOnly.FromDateTime(pFecha));

@@ -24,5 +24,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido
         Task<ResultadoEjecucion> SetCotizacionBCRA(ResponseCotizacionBCRA pCotizacion, string pUsuario);
         Task<ResultadoEjecucion> SetCotizacionTALTATIX(ResponseCotizacionTALTATIX pCotizacion, string pUsuario);
         Task<ResultadoEjecucion> SetCobranzasCOREAPI(DateTime pFecha, string pUsuario);
+        Task<List<string>> GetArchivosNoProcesados(DateTime pFecha);
+        Task<List<string>> GetRutasSalida();
     }
 }
