@@ -11,11 +11,11 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Repositories
     public class DAO : IDAO
     {
         private const string MesDeFecha = "date_trunc('month', fecha) = date_trunc('month', @fecha)";
-        private readonly string _connectionString;
+        private readonly NpgsqlDataSource _dataSource;
 
         public DAO(IConfiguration configuration)
         {
-            _connectionString = configuration.GetConnectionString("BatchDesatendido") ?? "";
+            _dataSource = NpgsqlDataSource.Create(configuration.GetConnectionString("BatchDesatendido") ?? "");
         }
 
         public async Task<string> GetRutaSalida(int pAdministradora)
@@ -216,9 +216,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Repositories
 
         private async Task<DataTable> Consultar(string pSql, params NpgsqlParameter[] pParametros)
         {
-            await using NpgsqlConnection oConexion = new NpgsqlConnection(_connectionString);
-            await oConexion.OpenAsync();
-            await using NpgsqlCommand oComando = new NpgsqlCommand(pSql, oConexion);
+            await using NpgsqlCommand oComando = _dataSource.CreateCommand(pSql);
             oComando.Parameters.AddRange(pParametros);
             await using NpgsqlDataReader oLector = await oComando.ExecuteReaderAsync();
             DataTable oDataTable = new DataTable();
@@ -228,9 +226,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Repositories
 
         private async Task<ResultadoEjecucion> Ejecutar(string pSql, params NpgsqlParameter[] pParametros)
         {
-            await using NpgsqlConnection oConexion = new NpgsqlConnection(_connectionString);
-            await oConexion.OpenAsync();
-            await using NpgsqlCommand oComando = new NpgsqlCommand(pSql, oConexion);
+            await using NpgsqlCommand oComando = _dataSource.CreateCommand(pSql);
             oComando.Parameters.AddRange(pParametros);
             int nFilas = await oComando.ExecuteNonQueryAsync();
             return new ResultadoEjecucion { CodigoRetorno = nFilas > 0 ? 1 : 0 };

@@ -23,8 +23,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Tests
             {
                 raiz = Path.GetDirectoryName(raiz)!;
             }
-            string conexion = new ConfigurationBuilder().SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json").Build()
-                .GetConnectionString("BatchDesatendido")!;
+            string conexion = Configuracion.GetConnectionString("BatchDesatendido")!;
             using (NpgsqlConnection oConexion = new NpgsqlConnection(conexion))
             {
                 oConexion.Open();
@@ -39,15 +38,19 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Tests
             Ejecutar($"UPDATE ruta_salida SET ruta = '{Carpeta}/' || administradora");
         }
 
+        /// <summary>
+        /// El appsettings.json del programa, copiado junto a las pruebas
+        /// </summary>
+        public static IConfiguration Configuracion { get; } =
+            new ConfigurationBuilder().SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json").Build();
+
         public string Conexion { get; }
 
         public string Carpeta { get; }
 
         public void Ejecutar(string pSql)
         {
-            using NpgsqlConnection oConexion = new NpgsqlConnection(Conexion);
-            oConexion.Open();
-            new NpgsqlCommand(pSql, oConexion).ExecuteNonQuery();
+            Consultar(pSql);
         }
 
         public object? Consultar(string pSql)

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using Microsoft.Extensions.Configuration;
 
 namespace Com.Zalronex.Veldafen.BatchDesatendido.Tests
 {
@@ -21,7 +20,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Tests
             libre.Start();
             string sBase = $"http://127.0.0.1:{((IPEndPoint)libre.LocalEndpoint).Port}/api/";
             libre.Stop();
-            string sCredenciales = new ConfigurationBuilder().SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json").Build()["ApiSettings:Token:Key"]!;
+            string sCredenciales = BaseDatosFixture.Configuracion["ApiSettings:Token:Key"]!;
             _proceso = Process.Start(new ProcessStartInfo("dotnet", $"ApiBanco.dll {sBase} {sCredenciales} {_csv}")
             {
                 WorkingDirectory = AppContext.BaseDirectory,
