@@ -81,6 +81,8 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Tests
             Assert.Equal("SUPERMERCADO", transacciones.Cell(2, 3).GetString());
             Assert.Equal(80m, transacciones.Cell(3, 4).GetValue<decimal>());
             Assert.True(transacciones.Cell(4, 1).IsEmpty());
+            // Solo queda fija la fila de encabezados, ninguna columna.
+            Assert.Equal((1, 0), (transacciones.SheetView.SplitRow, transacciones.SheetView.SplitColumn));
         }
 
         [Theory]

@@ -521,7 +521,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                     {
                         sl.SetCellStyle(1, i, style2);
                     }
-                    sl.FreezePanes(1, oDataTable.Rows.Count);
+                    sl.FreezePanes(1, 0);
                     sl.SaveAs(sRutaExcel);
                 }
                 oResultadoEjecucion.CodigoRetorno = 0;

@@ -583,7 +583,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                         oDocument.SetCellStyle(1, i, style);
                     }
 
-                    oDocument.FreezePanes(1, oDataTable.Rows.Count);
+                    oDocument.FreezePanes(1, 0);
                     oDocument.SaveAs(sRutaExcel);
                 }
 
