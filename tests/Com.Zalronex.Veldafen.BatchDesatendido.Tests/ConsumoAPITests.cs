@@ -92,6 +92,24 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Tests
         }
 
         [Fact]
+        public async Task GetCotizacionTALTATIX_ApiSinRespuesta_DevuelveElError()
+        {
+            string sBase = Environment.GetEnvironmentVariable("ApiSettings__Base")!;
+            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
+            libre.Start();
+            Environment.SetEnvironmentVariable("ApiSettings__Base", $"http://127.0.0.1:{((IPEndPoint)libre.LocalEndpoint).Port}/api/");
+            libre.Stop();
+            try
+            {
+                Assert.Matches("CodigoRetorno: -1 CodigoStatus: 0 Mensaje: .+", await _bd.Paso("GetCotizacionTALTATIX", new DateTime(2026, 10, 1)));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ApiSettings__Base", sBase);
+            }
+        }
+
+        [Fact]
         public async Task CredencialesInvalidas_TerminaConCodigoStatus0()
         {
             Environment.SetEnvironmentVariable("ApiSettings__Token__Key", "batchdesatendido:otra");

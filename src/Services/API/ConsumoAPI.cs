@@ -243,9 +243,12 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.API
 
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                _logger.LogError("GetCotizacionTALTATIX", url, "resultadoEjecucionSQL: CodigoStatus:", resultadoEjecucion.CodigoStatus, "resultadoEjecucionSQL: CodigoStatus:", resultadoEjecucion.Mensaje);
+                _logger.LogError(ex, "GetCotizacionTALTATIX", url, "resultadoEjecucionSQL: CodigoStatus:", resultadoEjecucion.CodigoStatus, "resultadoEjecucionSQL: CodigoStatus:", resultadoEjecucion.Mensaje);
+                resultadoEjecucion.CodigoRetorno = -1;
+                resultadoEjecucion.CodigoStatus = 0;
+                resultadoEjecucion.Mensaje = ex.Message;
             }
             return resultadoEjecucion;
 
