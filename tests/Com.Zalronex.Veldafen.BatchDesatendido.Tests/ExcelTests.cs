@@ -130,16 +130,18 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Tests
             Assert.Equal($"INVENTARIO A FECHA {lunes.AddDays(-4):dd-MM-yyyy}", libro.Worksheet("Inventario").Cell("A1").GetString());
         }
 
-        [Fact]
-        public async Task TarjetasRecargablesExcel_EscribeUnArchivoPorTipoDeProductoDeCadaAdministradora()
+        [Theory]
+        [InlineData("TALTATIX")]
+        [InlineData("FSA")]
+        public async Task TarjetasRecargablesExcel_EscribeUnArchivoPorTipoDeProductoDeCadaAdministradora(string pBanco)
         {
-            _bd.Ejecutar("INSERT INTO tipo_producto_recargable VALUES (3, 1, '_VisaPrepaga.xlsx'), (3, 2, '_VisaRegalo.xlsx'), " +
+            _bd.Ejecutar("DELETE FROM tipo_producto_recargable; DELETE FROM tarjeta_recargable; INSERT INTO tipo_producto_recargable VALUES (3, 1, '_VisaPrepaga.xlsx'), (3, 2, '_VisaRegalo.xlsx'), " +
                 "(9, 1, '_Cabal.xlsx'), (8, 4, '_Tuya.xlsx'); INSERT INTO tarjeta_recargable VALUES " +
                 "('2026-09-10', 3, 1, '4500000011112222', 'PEREZ JUAN', 1000), ('2026-09-10', 3, 2, '4500000033334444', 'GOMEZ ANA', 500), " +
                 "('2026-09-10', 9, 1, '6042000011112222', 'DIAZ LUIS', 300), ('2026-09-10', 8, 4, '5000000011112222', 'RUIZ EVA', 200), " +
                 "('2026-09-11', 3, 1, '4500000055556666', 'OTRO DIA', 1)");
 
-            string sLinea = await _bd.Paso("TarjetasRecargablesExcel", new DateTime(2026, 9, 10));
+            string sLinea = await _bd.Paso("TarjetasRecargablesExcel", new DateTime(2026, 9, 10), pBanco);
 
             Assert.Contains("CodigoStatus: 1", sLinea);
             (string, string, string)[] informes =
@@ -156,6 +158,12 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Tests
                 Assert.Equal(sNombre, hoja.Cell("B2").GetString());
                 Assert.Equal("Total: 1 registros.", hoja.Cell("A4").GetString());
             }
+
+            // El primer archivo de Visa no se puede escribir (una carpeta ocupa su nombre): el paso termina con error
+            // aunque el segundo se escriba.
+            Directory.CreateDirectory(Path.Combine(_bd.Carpeta, "3", "20260911_VisaPrepaga.xlsx"));
+            Assert.Contains("CodigoRetorno: 1 CodigoStatus: 0", await _bd.Paso("TarjetasRecargablesExcel", new DateTime(2026, 9, 11), pBanco));
+            Assert.True(File.Exists(Path.Combine(_bd.Carpeta, "3", "20260911_VisaRegalo.xlsx")));
         }
 
         [Fact]

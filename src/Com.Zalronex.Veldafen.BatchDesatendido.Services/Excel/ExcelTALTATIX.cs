@@ -658,7 +658,12 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                     List<int> colFechas = new List<int>() { }; // Index comienza en 1
                     DataTable oDataTable = await _dao.GetTarjetasRecargables(pFecha, pAdministradora, int.Parse(nCodigoOrigenSolicitud));
 
-                    oResultadoEjecucion = GeneraExcel(oDataTable, sRutaExcel, sNombreHoja, colNumericas, colFechas);
+                    // Un archivo que no se pudo escribir deja el error aunque los siguientes se escriban.
+                    ResultadoEjecucion oResultadoArchivo = GeneraExcel(oDataTable, sRutaExcel, sNombreHoja, colNumericas, colFechas);
+                    if (oResultadoEjecucion.CodigoRetorno == 0)
+                    {
+                        oResultadoEjecucion = oResultadoArchivo;
+                    }
                 }
             }
             catch (Exception e)

@@ -754,7 +754,12 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                         DataTable oDataTable = await _dao.GetTarjetasRecargables(pFecha, pAdministradora, Convert.ToInt32(nCodigoOrigenSolicitud));
 
                         List<int> lstColumnasNumericas = new List<int>();
-                        oResultadoEjecucion = GeneraExcel(oDataTable, sRutaExcel, sNombreHoja, lstColumnasNumericas, lstColumnasNumericas);
+                        // Un archivo que no se pudo escribir deja el error aunque los siguientes se escriban.
+                        ResultadoEjecucion oResultadoArchivo = GeneraExcel(oDataTable, sRutaExcel, sNombreHoja, lstColumnasNumericas, lstColumnasNumericas);
+                        if (oResultadoEjecucion.CodigoRetorno == 0)
+                        {
+                            oResultadoEjecucion = oResultadoArchivo;
+                        }
                     }
             }
             catch (Exception ex)
