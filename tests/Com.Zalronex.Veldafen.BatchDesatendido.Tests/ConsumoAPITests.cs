@@ -16,10 +16,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Tests
         {
             File.WriteAllLines(_csv, new[] { "fecha,monedaOrigen,monedaDestino,cotizacion,compra,venta",
                 "2026-10-01,USD,ARS,1000.5,990.25,1010.75", "2026-10-02,USD,ARS,abc,x,y" });
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            string sBase = $"http://127.0.0.1:{((IPEndPoint)libre.LocalEndpoint).Port}/api/";
-            libre.Stop();
+            string sBase = BaseEnPuertoLibre();
             string sCredenciales = BaseDatosFixture.Configuracion["ApiSettings:Token:Key"]!;
             _proceso = Process.Start(new ProcessStartInfo("dotnet", $"ApiBanco.dll {sBase} {sCredenciales} {_csv}")
             {
@@ -28,6 +25,18 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Tests
             })!;
             _proceso.StandardOutput.ReadLine();
             Environment.SetEnvironmentVariable("ApiSettings__Base", sBase);
+        }
+
+        /// <summary>
+        /// Una direccion base de la API en un puerto de 127.0.0.1 donde nada escucha
+        /// </summary>
+        public static string BaseEnPuertoLibre()
+        {
+            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
+            libre.Start();
+            string sBase = $"http://127.0.0.1:{((IPEndPoint)libre.LocalEndpoint).Port}/api/";
+            libre.Stop();
+            return sBase;
         }
 
         public void Dispose()
@@ -95,10 +104,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Tests
         public async Task GetCotizacionTALTATIX_ApiSinRespuesta_DevuelveElError()
         {
             string sBase = Environment.GetEnvironmentVariable("ApiSettings__Base")!;
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            Environment.SetEnvironmentVariable("ApiSettings__Base", $"http://127.0.0.1:{((IPEndPoint)libre.LocalEndpoint).Port}/api/");
-            libre.Stop();
+            Environment.SetEnvironmentVariable("ApiSettings__Base", ApiBancoFixture.BaseEnPuertoLibre());
             try
             {
                 Assert.Matches("CodigoRetorno: -1 CodigoStatus: 0 Mensaje: .+", await _bd.Paso("GetCotizacionTALTATIX", new DateTime(2026, 10, 1)));
