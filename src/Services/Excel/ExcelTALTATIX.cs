@@ -239,25 +239,25 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                 string sNombreArchivo = $"Rendición p Nación_{pFecha.Month:00} {pFecha.Year:0000}.xlsx";
                 string sRutaExcel = await GetNombreYRutaExcel(sNombreArchivo, 9);
 
-                int nCantidadFilas = (int)lstDetalles.Count();
+                int nCantidadFilas = lstDetalles.Count;
 
                 using (SLDocument sl = new SLDocument())
                 {
                     //Títulos Principales
-                    sl.SetCellValue(1, 1, $"{"PERIODO DE RENDICION"}");
+                    sl.SetCellValue(1, 1, "PERIODO DE RENDICION");
                     sl.SetCellValue(1, 2, oTitulos.FechaNumero1);
 
-                    sl.SetCellValue(2, 1, $"{"Municipalidad"}{Environment.NewLine}{"Comuna"}");
-                    sl.SetCellValue(2, 2, $"{"EJECUCION FINANCIERA"}");
+                    sl.SetCellValue(2, 1, "Municipalidad" + Environment.NewLine + "Comuna");
+                    sl.SetCellValue(2, 2, "EJECUCION FINANCIERA");
 
-                    sl.SetCellValue(2, 6, $"{"EJECUCION SOCIAL"}");
+                    sl.SetCellValue(2, 6, "EJECUCION SOCIAL");
 
-                    sl.SetCellValue(3, 6, $"{"Cantidad de prestaciones según valor de la acreditación"}");
+                    sl.SetCellValue(3, 6, "Cantidad de prestaciones según valor de la acreditación");
 
-                    sl.SetCellValue(4, 2, $"{"Monto acreditado por mes correspondiente a prestaciones"}");
-                    sl.SetCellValue(4, 3, $"{"Monto Total Acreditado"}");
-                    sl.SetCellValue(4, 4, $"{"Monto Total consumido"}");
-                    sl.SetCellValue(4, 5, $"{"Saldo Total no utilizado (acreditado – consumido)"}");
+                    sl.SetCellValue(4, 2, "Monto acreditado por mes correspondiente a prestaciones");
+                    sl.SetCellValue(4, 3, "Monto Total Acreditado");
+                    sl.SetCellValue(4, 4, "Monto Total consumido");
+                    sl.SetCellValue(4, 5, "Saldo Total no utilizado (acreditado – consumido)");
                     sl.SetCellValue(4, 6, oTitulos.FechaNumero3);
 
                     sl.SetCellValue(5, 2, oTitulos.FechaNumero2);
@@ -448,7 +448,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                     sl.SetCellValue(21, 4, oTitulos.Monto6);
                     sl.SetCellValue(22, 4, oTitulos.Monto7);
                     sl.SetCellValue(25, 2, $"Ordenes de Credito generadas por consumos no realizados");
-                    sl.SetCellValue(25, 4, $"" + "IMPORTE" + "");
+                    sl.SetCellValue(25, 4, "IMPORTE");
                     sl.SetCellValue(26, 2, $"Orden de Crédito (" + oTitulos.Fecha3 + ") Nro");
                     sl.SetCellValue(26, 3, oTitulos.Cantidad2);
                     sl.SetCellValue(26, 4, oTitulos.Monto8);
