@@ -87,8 +87,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.API
             string url = string.Empty;
             try
             {
-                var monedas = new Monedas();
-                monedas = await _dao.GetMonedaAdministradora();
+                var monedas = await _dao.GetMonedaAdministradora();
 
                
                     parameters = $"fecha={pFecha.Year}-{pFecha.Month}-{pFecha.Day}&monedaOrigen={monedas.MonedaOrigen}&monedaDestino={monedas.MonedaDestino}";
@@ -204,8 +203,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.API
             string url = string.Empty;
             try
             {
-                var monedas = new Monedas();
-                monedas = await _dao.GetMonedaAdministradora();
+                var monedas = await _dao.GetMonedaAdministradora();
 
                     parameters = $"fecha={pFecha.Year}-{pFecha.Month}-{pFecha.Day}&monedaOrigen={monedas.MonedaOrigen}&monedaDestino={monedas.MonedaDestino}";
 
