@@ -47,7 +47,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                 s.SetVerticalAlignment(VerticalAlignmentValues.Center);
                 s.SetWrapText(true);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
                 throw;
@@ -79,7 +79,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                 s.SetVerticalAlignment(VerticalAlignmentValues.Center);
                 s.SetWrapText(true);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
                 throw;
@@ -135,7 +135,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                     s.SetHorizontalAlignment(HorizontalAlignmentValues.Center);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
                 throw;
@@ -783,7 +783,7 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                 sNombreyRutaExcel = Path.Combine(sRutaExcel, pNombreArchivo);
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
                 throw;
