@@ -392,10 +392,10 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                     style.SetHorizontalAlignment(HorizontalAlignmentValues.Center);
                     style.SetVerticalAlignment(VerticalAlignmentValues.Center);
 
-                    SLStyle styleCentroAmarillo = oDocument.CreateStyle();
+                    SLStyle styleFondoBlanco = oDocument.CreateStyle();
 
-                    styleCentroAmarillo.SetFont("Arial", 10);
-                    styleCentroAmarillo.Fill.SetPattern(PatternValues.Solid, Color.White, Color.Black);
+                    styleFondoBlanco.SetFont("Arial", 10);
+                    styleFondoBlanco.Fill.SetPattern(PatternValues.Solid, Color.White, Color.Black);
 
                     SLStyle styleCentroAmarilloNegrita = oDocument.CreateStyle();
 
@@ -409,22 +409,22 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                     styleCentroAmarilloNegrita.SetVerticalAlignment(VerticalAlignmentValues.Center);
                     styleCentroAmarilloNegrita.FormatCode = "\"$\" #,##0.00;[Red]\"-$\" #,##0.00";
 
-                    SLStyle styleDerecha = oDocument.CreateStyle();
+                    SLStyle styleBordeMedio = oDocument.CreateStyle();
 
-                    styleDerecha.SetFont("Arial", 10);
-                    styleDerecha.SetTopBorder(BorderStyleValues.Medium, System.Drawing.Color.Black);
-                    styleDerecha.SetBottomBorder(BorderStyleValues.Medium, System.Drawing.Color.Black);
-                    styleDerecha.SetLeftBorder(BorderStyleValues.Medium, System.Drawing.Color.Black);
-                    styleDerecha.SetRightBorder(BorderStyleValues.Medium, System.Drawing.Color.Black);
-                    styleDerecha.Fill.SetPattern(PatternValues.Solid, Color.White, Color.Black);
+                    styleBordeMedio.SetFont("Arial", 10);
+                    styleBordeMedio.SetTopBorder(BorderStyleValues.Medium, System.Drawing.Color.Black);
+                    styleBordeMedio.SetBottomBorder(BorderStyleValues.Medium, System.Drawing.Color.Black);
+                    styleBordeMedio.SetLeftBorder(BorderStyleValues.Medium, System.Drawing.Color.Black);
+                    styleBordeMedio.SetRightBorder(BorderStyleValues.Medium, System.Drawing.Color.Black);
+                    styleBordeMedio.Fill.SetPattern(PatternValues.Solid, Color.White, Color.Black);
 
-                    SLStyle styleDofin = oDocument.CreateStyle();
+                    SLStyle styleBordeFino = oDocument.CreateStyle();
 
-                    styleDofin.SetTopBorder(BorderStyleValues.Thin, System.Drawing.Color.Black);
-                    styleDofin.SetBottomBorder(BorderStyleValues.Thin, System.Drawing.Color.Black);
-                    styleDofin.SetLeftBorder(BorderStyleValues.Thin, System.Drawing.Color.Black);
-                    styleDofin.SetRightBorder(BorderStyleValues.Thin, System.Drawing.Color.Black);
-                    styleDofin.Fill.SetPattern(PatternValues.Solid, Color.White, Color.Black);
+                    styleBordeFino.SetTopBorder(BorderStyleValues.Thin, System.Drawing.Color.Black);
+                    styleBordeFino.SetBottomBorder(BorderStyleValues.Thin, System.Drawing.Color.Black);
+                    styleBordeFino.SetLeftBorder(BorderStyleValues.Thin, System.Drawing.Color.Black);
+                    styleBordeFino.SetRightBorder(BorderStyleValues.Thin, System.Drawing.Color.Black);
+                    styleBordeFino.Fill.SetPattern(PatternValues.Solid, Color.White, Color.Black);
 
                     SLStyle styleBordeIzq = oDocument.CreateStyle();
 
@@ -463,18 +463,18 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                     styleAlineadoDerecha.SetFontBold(true);
                     styleAlineadoDerecha.SetHorizontalAlignment(HorizontalAlignmentValues.Right);
 
-                    SLStyle styleDerechaCentro = oDocument.CreateStyle();
+                    SLStyle styleFirma = oDocument.CreateStyle();
 
-                    styleDerechaCentro.SetHorizontalAlignment(HorizontalAlignmentValues.Center);
-                    styleDerechaCentro.SetTopBorder(BorderStyleValues.Dotted, System.Drawing.Color.Black);
+                    styleFirma.SetHorizontalAlignment(HorizontalAlignmentValues.Center);
+                    styleFirma.SetTopBorder(BorderStyleValues.Dotted, System.Drawing.Color.Black);
 
-                    SLStyle styleDerechaCentroBorde = oDocument.CreateStyle();
+                    SLStyle styleImporte = oDocument.CreateStyle();
 
-                    styleDerechaCentroBorde.FormatCode = "\"$\" #,##0.00;[Red]\"-$\" #,##0.00";
+                    styleImporte.FormatCode = "\"$\" #,##0.00;[Red]\"-$\" #,##0.00";
 
-                    SLStyle styleCentroRojoItalicaSubBorde = oDocument.CreateStyle();
+                    SLStyle styleCentrado = oDocument.CreateStyle();
 
-                    styleCentroRojoItalicaSubBorde.SetHorizontalAlignment(HorizontalAlignmentValues.Center);
+                    styleCentrado.SetHorizontalAlignment(HorizontalAlignmentValues.Center);
 
                     oDocument.RenameWorksheet(SLDocument.DefaultFirstSheetName, "Totales");
 
@@ -525,11 +525,11 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                     oDocument.SetColumnWidth(2, 45);
                     oDocument.SetColumnWidth(4, 20);
 
-                    oDocument.SetCellStyle("A1", "Z255", styleCentroAmarillo);
-                    oDocument.SetCellStyle("B13", "D16", styleDerecha);
-                    oDocument.SetCellStyle("B25", "D27", styleDofin);
-                    oDocument.SetCellStyle("B13", "D15", styleDofin);
-                    oDocument.SetCellStyle("B20", "D21", styleDofin);
+                    oDocument.SetCellStyle("A1", "Z255", styleFondoBlanco);
+                    oDocument.SetCellStyle("B13", "D16", styleBordeMedio);
+                    oDocument.SetCellStyle("B25", "D27", styleBordeFino);
+                    oDocument.SetCellStyle("B13", "D15", styleBordeFino);
+                    oDocument.SetCellStyle("B20", "D21", styleBordeFino);
                     oDocument.SetCellStyle(16, 4, styleCentroAmarilloNegrita);
                     oDocument.SetCellStyle(22, 4, styleCentroAmarilloNegrita);
                     oDocument.SetCellStyle(28, 4, styleCentroAmarilloNegrita);
@@ -551,13 +551,13 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                     oDocument.SetCellStyle("B30", "B30", styleBoldItalic);
                     oDocument.SetCellStyle("D18", "D18", styleFormatoMoneda);
                     oDocument.SetCellStyle("D30", "D30", styleFormatoMoneda);
-                    oDocument.SetCellStyle("D37", "D37", styleDerechaCentro);
-                    oDocument.SetCellStyle("D11", "D11", styleDerechaCentroBorde);
-                    oDocument.SetCellStyle("D13", "D15", styleDerechaCentroBorde);
-                    oDocument.SetCellStyle("D20", "D21", styleDerechaCentroBorde);
-                    oDocument.SetCellStyle("D26", "D27", styleDerechaCentroBorde);
-                    oDocument.SetCellStyle("D31", "D31", styleDerechaCentroBorde);
-                    oDocument.SetCellStyle("D25", "D25", styleCentroRojoItalicaSubBorde);
+                    oDocument.SetCellStyle("D37", "D37", styleFirma);
+                    oDocument.SetCellStyle("D11", "D11", styleImporte);
+                    oDocument.SetCellStyle("D13", "D15", styleImporte);
+                    oDocument.SetCellStyle("D20", "D21", styleImporte);
+                    oDocument.SetCellStyle("D26", "D27", styleImporte);
+                    oDocument.SetCellStyle("D31", "D31", styleImporte);
+                    oDocument.SetCellStyle("D25", "D25", styleCentrado);
 
                     oDocument.MergeWorksheetCells("B16", "C16");
                     oDocument.MergeWorksheetCells("B20", "C20");
@@ -684,9 +684,9 @@ namespace Com.Zalronex.Veldafen.BatchDesatendido.Services.Excel
                         {
                             oDocument.SetCellValue(rowNum, 1, "Total General");
 
-                            SLStyle styleCentrado = oDocument.CreateStyle();
-                            styleCentrado.SetHorizontalAlignment(HorizontalAlignmentValues.Right);
-                            oDocument.SetCellStyle(rowNum, 1, styleCentrado);
+                            SLStyle styleAlineadoDerecha = oDocument.CreateStyle();
+                            styleAlineadoDerecha.SetHorizontalAlignment(HorizontalAlignmentValues.Right);
+                            oDocument.SetCellStyle(rowNum, 1, styleAlineadoDerecha);
                         }
 
                         rowNum++;
